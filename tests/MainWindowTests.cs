@@ -42,8 +42,7 @@ namespace dBadge2_Upgrade_Utility.Tests
                 Form dialog = app.Dialog<Form>(f => f.Text == SRGeneral.BinaryTitle);
                 app.Ui(() => FileNameBox(dialog).Text = firmware);
                 app.Ui(() => { dialog.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick(); return (0); });
-                App.WaitFor(() => dialog.Visible ? null : dialog);
-                Assert.Equal(firmware, IniFile.ReadString("mainForm", "binaryPath", null));
+                Assert.Equal(firmware, App.WaitFor(() => app.Ui(() => IniFile.ReadString("mainForm", "binaryPath", null))));
 
                 app.Click(app.ToolStrip.binaryFileButton);
                 dialog = app.Dialog<Form>(f => f.Text == SRGeneral.BinaryTitle);
