@@ -584,7 +584,7 @@ namespace dBadge2_Upgrade_Utility
             this.treeListView.SetObjects(infoList);
 
             // Get the UI readied...
-            this.statusBar.ShowStatusItems(StatusBarExtra.EStatusDisplayItem.E_SDI_PROGRESS_BAR);
+            this.statusBar.ShowStatusItems(StatusBarExtra.EStatusDisplayItem.E_SDI_PROGRESS_BAR | StatusBarExtra.EStatusDisplayItem.E_SDI_CANCEL_BUTTON);
             this.statusBar.LabelText = dBadge2_Upgrade_Utility.ResourceModel.Strings.SRGeneral.Searching;
             this.statusBar.ProgressValue = this.statusBar.ProgressMin;
 

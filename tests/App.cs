@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -20,7 +21,33 @@ namespace dBadge2_Upgrade_Utility.Tests
     {
         private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
         public static readonly string IniPath = Path.ChangeExtension(typeof(IniFile).Assembly.Location, ".ini");
-        private readonly Thread thread;
+        private static readonly BlockingCollection<ManualResetEvent> starts = new BlockingCollection<ManualResetEvent>();
+        private readonly ManualResetEvent ended = new ManualResetEvent(false);
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts to the thread that used it first, so
+        /// that the worker reports back, every start runs on this one thread.
+        /// </summary>
+        static App()
+        {
+            Thread thread = new Thread(() =>
+            {
+                foreach (ManualResetEvent ended in starts.GetConsumingEnumerable())
+                {
+                    try
+                    {
+                        typeof(MainForm).Assembly.EntryPoint.Invoke(null, null);
+                    }
+                    catch (TargetInvocationException)
+                    {
+                    }
+                    ended.Set();
+                }
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
 
         /// <summary>
         /// Each start is a new one: no window yet, and the INI file not yet read.
@@ -35,15 +62,13 @@ namespace dBadge2_Upgrade_Utility.Tests
         public App()
         {
             Reset();
-            thread = new Thread(() => typeof(MainForm).Assembly.EntryPoint.Invoke(null, null));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            starts.Add(ended);
             Form = WaitFor(() => (MainForm)typeof(MainForm).GetField("instance", Hidden).GetValue(null));
             WaitFor(() => Form.IsHandleCreated && Form.Visible ? Form : null);
         }
 
         public MainForm Form { get; private set; }
-        public bool Running { get { return (thread.IsAlive); } }
+        public bool Running { get { return (!ended.WaitOne(0)); } }
         public ToolStripExtra ToolStrip { get { return (Ui(() => Form.Controls.OfType<ToolStripExtra>().Single())); } }
         public StatusBarExtra StatusBar { get { return (Ui(() => Form.Controls.OfType<StatusBarExtra>().Single())); } }
         public BrightIdeasSoftware.TreeListView List { get { return (Ui(() => Form.Controls.OfType<BrightIdeasSoftware.TreeListView>().Single())); } }
@@ -95,7 +120,7 @@ namespace dBadge2_Upgrade_Utility.Tests
 
         public bool Ended(int seconds = 30)
         {
-            return (thread.Join(seconds * 1000));
+            return (ended.WaitOne(seconds * 1000));
         }
 
         /// <summary>
@@ -103,7 +128,7 @@ namespace dBadge2_Upgrade_Utility.Tests
         /// </summary>
         public void Dispose()
         {
-            if (thread.IsAlive)
+            if (Running)
             {
                 typeof(MainForm).GetField("silentExit", Hidden).SetValue(Form, true);
                 // Open dialogs first: each one closed ends its own modal loop.

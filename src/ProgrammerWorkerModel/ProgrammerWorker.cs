@@ -1,4 +1,6 @@
 using System.ComponentModel;
+using System.IO.Ports;
+using dBadge2_Upgrade_Utility.DBadge2Model;
 
 namespace dBadge2_Upgrade_Utility.ProgrammerWorkerModel
 {
@@ -80,8 +82,40 @@ namespace dBadge2_Upgrade_Utility.ProgrammerWorkerModel
         {
             StartParameter param = (StartParameter)e.Argument;
             CompletedParameter completed = new CompletedParameter(param.OperatingMode);
+            switch (param.OperatingMode)
+            {
+                case EOperatingModeType.EOM_SEARCH:
+                    Search();
+                    completed.result = CompletedParameter.EResult.ER_PASSED;
+                    break;
+            }
             completed.cancelled = this.CancellationPending;
             e.Result = completed;
+        }
+
+        /// <summary>
+        /// Asks every serial port for INFO and reports each badge that answers.
+        /// </summary>
+        private void Search()
+        {
+            string[] portNames = SerialPort.GetPortNames();
+            for (int i = 0; (i < portNames.Length) && !this.CancellationPending; i++)
+            {
+                using (DBadge2 badge = new DBadge2(portNames[i]))
+                {
+                    if (badge.Open() && badge.ReadInfo())
+                    {
+                        ProgressParameter progress = new ProgressParameter(EOperatingModeType.EOM_SEARCH);
+                        progress.portName = portNames[i];
+                        progress.firmwareVersion = badge.FirmwareVersion;
+                        progress.serialNumber = badge.SerialNumber;
+                        progress.batteryVoltage = badge.BatteryVoltage;
+                        progress.bluetoothStatus = badge.BluetoothEnabled;
+                        progress.deviceType = badge.Blank ? ProgressParameter.EDeviceType.ED_BLANK : ProgressParameter.EDeviceType.ED_PROGRAMMED;
+                        this.ReportProgress((i + 1) * 100 / portNames.Length, progress);
+                    }
+                }
+            }
         }
 
         protected override void OnProgressChanged(ProgressChangedEventArgs e)
