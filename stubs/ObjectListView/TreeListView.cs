@@ -66,12 +66,13 @@ namespace BrightIdeasSoftware
 
         public void SetObjects(IEnumerable objects)
         {
+            // The selection is cleared while its rows are still there.
+            SelectedIndices.Clear();
             rows.Clear();
             foreach (object model in objects)
             {
                 AddRow(model);
             }
-            SelectedIndices.Clear();
             VirtualListSize = rows.Count;
             FillFreeSpace();
             Invalidate();
