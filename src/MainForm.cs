@@ -141,9 +141,8 @@ namespace dBadge2_Upgrade_Utility
 
         private void PerformRestart()
         {
-            // CodeBase is the URI form of the executing assembly's path; it is handed to
-            // Process.Start as the file to run.
-            String programName = Assembly.GetExecutingAssembly().CodeBase;
+            // The executing assembly's file path is handed to Process.Start as the file to run.
+            String programName = Assembly.GetExecutingAssembly().Location;
             ProcessStartInfo psi = new ProcessStartInfo();
             psi.FileName = (programName);
             // Gives "/scan", which MainForm_Load checks with CommandLine.ParameterExists, so the

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
@@ -109,7 +108,7 @@ namespace dBadge2_Upgrade_Utility.Tests
         public void StartedWithScanItSearchesAtOnce()
         {
             using (Badge badge = new Badge("/dev/ttyACM0", "A1001 2.10 3.9 1"))
-            using (Process program = Process.Start("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dBadge2_Upgrade_Utility.exe") + " /scan"))
+            using (Process program = Process.Start("mono", typeof(MainForm).Assembly.Location + " /scan"))
             {
                 try
                 {

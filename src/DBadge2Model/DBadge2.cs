@@ -28,6 +28,8 @@ namespace dBadge2_Upgrade_Utility.DBadge2Model
         /// </summary>
         public const double BATTERY_PROGRAMMING_LOCKOUT_LIMIT = 3.5;
 
+        private const int BLOCK_SIZE = 64;
+
         private SerialPort port;
 
         public DBadge2(string portName)
@@ -65,7 +67,7 @@ namespace dBadge2_Upgrade_Utility.DBadge2Model
         /// <summary>
         /// Sends one command; the answer, or null when none came.
         /// </summary>
-        public string Command(string command)
+        private string Command(string command)
         {
             try
             {
@@ -105,6 +107,56 @@ namespace dBadge2_Upgrade_Utility.DBadge2Model
                 return (true);
             }
             return (false);
+        }
+
+        private bool CommandOk(string command)
+        {
+            return (Command(command) == "OK");
+        }
+
+        /// <summary>
+        /// Drops the application; the badge restarts in its bootloader.
+        /// </summary>
+        public bool Erase()
+        {
+            return (CommandOk("ERASE"));
+        }
+
+        public bool SetTime(DateTime time)
+        {
+            return (CommandOk("TIME " + time.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)));
+        }
+
+        public bool SetBluetooth(bool enabled)
+        {
+            return (CommandOk("BT " + (enabled ? "1" : "0")));
+        }
+
+        /// <summary>
+        /// Sends an application image to the bootloader in blocks, telling the share sent after
+        /// each block.
+        /// </summary>
+        public bool Program(byte[] image, Action<int> progress)
+        {
+            if (!CommandOk("PROG " + image.Length))
+            {
+                return (false);
+            }
+            int sum = 0;
+            for (int offset = 0; offset < image.Length; offset += BLOCK_SIZE)
+            {
+                int length = Math.Min(BLOCK_SIZE, image.Length - offset);
+                if (!CommandOk("DATA " + BitConverter.ToString(image, offset, length).Replace("-", "")))
+                {
+                    return (false);
+                }
+                for (int i = offset; i < offset + length; i++)
+                {
+                    sum = (sum + image[i]) % 65536;
+                }
+                progress((offset + length) * 100 / image.Length);
+            }
+            return (CommandOk("END " + sum));
         }
 
         public void Dispose()

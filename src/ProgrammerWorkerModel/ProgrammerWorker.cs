@@ -1,6 +1,11 @@
+using System;
 using System.ComponentModel;
+using System.IO;
 using System.IO.Ports;
+using System.Windows.Forms;
 using dBadge2_Upgrade_Utility.DBadge2Model;
+using dBadge2_Upgrade_Utility.IniFileModel;
+using dBadge2_Upgrade_Utility.ResourceModel.Strings;
 
 namespace dBadge2_Upgrade_Utility.ProgrammerWorkerModel
 {
@@ -82,15 +87,57 @@ namespace dBadge2_Upgrade_Utility.ProgrammerWorkerModel
         {
             StartParameter param = (StartParameter)e.Argument;
             CompletedParameter completed = new CompletedParameter(param.OperatingMode);
+            bool passed = false;
             switch (param.OperatingMode)
             {
                 case EOperatingModeType.EOM_SEARCH:
                     Search();
-                    completed.result = CompletedParameter.EResult.ER_PASSED;
+                    passed = true;
+                    break;
+                case EOperatingModeType.EOM_REBOOT:
+                    passed = OnBadge(param, badge => badge.Erase());
+                    break;
+                case EOperatingModeType.EOM_PROGRAM:
+                    byte[] image = ReadFirmware();
+                    passed = (image != null) && OnBadge(param, badge => badge.Program(image, percentage => this.ReportProgress(percentage, new ProgressParameter(EOperatingModeType.EOM_PROGRAM))));
+                    break;
+                case EOperatingModeType.EOM_SET_TIME:
+                    passed = OnBadge(param, badge => badge.SetTime(DateTime.Now));
+                    break;
+                case EOperatingModeType.EOM_UPDATE_BLUETOOTH:
+                    passed = OnBadge(param, badge => badge.SetBluetooth(!param.BluetoothMode));
                     break;
             }
+            completed.result = passed ? CompletedParameter.EResult.ER_PASSED : CompletedParameter.EResult.ER_FAILED;
             completed.cancelled = this.CancellationPending;
             e.Result = completed;
+        }
+
+        /// <summary>
+        /// Opens the start parameter's port and carries out one operation on its badge.
+        /// </summary>
+        private static bool OnBadge(StartParameter param, Func<DBadge2, bool> operation)
+        {
+            using (DBadge2 badge = new DBadge2(param.PortName))
+            {
+                return (badge.Open() && operation(badge));
+            }
+        }
+
+        /// <summary>
+        /// The firmware file chosen with Open; null, after telling the user, when it is missing,
+        /// not a file or empty.
+        /// </summary>
+        private static byte[] ReadFirmware()
+        {
+            string path = IniFile.ReadString("mainForm", "binaryPath", MainForm.DefaultBinaryPath);
+            byte[] image = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
+            if (image.Length == 0)
+            {
+                MainForm.Instance.ShowMessageBoxExtra(SRGeneral.BlankDevice, SRGeneral.BinaryTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return (null);
+            }
+            return (image);
         }
 
         /// <summary>
