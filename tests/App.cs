@@ -15,7 +15,7 @@ using dBadge2_Upgrade_Utility.ToolStripExtraModel;
 namespace dBadge2_Upgrade_Utility.Tests
 {
     /// <summary>
-    /// The program started as Program starts it, on a thread of its own, and its window.
+    /// The program started as Program starts it, on the tests' window thread, and its window.
     /// </summary>
     public sealed class App : IDisposable
     {
