@@ -72,7 +72,7 @@ namespace dBadge2_Upgrade_Utility.Tests
                 SearchOne(app);
                 app.Click(app.ToolStrip.eraseButton);
                 Assert.True(App.WaitFor(() => SearchTests.Rows(app).SingleOrDefault(r => r.DeviceType == ProgrammerWorker.ProgressParameter.EDeviceType.ED_BLANK)) != null);
-                Assert.Contains("< ERASE\nerased: the bootloader runs\n> OK", badge.Log);
+                badge.WaitForLog("< ERASE\nerased: the bootloader runs\n> OK");
             }
         }
 
@@ -126,7 +126,7 @@ namespace dBadge2_Upgrade_Utility.Tests
                 SearchOne(app);
                 app.Click(app.ToolStrip.syncTimeButton);
                 Assert.Equal(SRGeneral.SyncTimeOkCaption, app.Answer(SRGeneral.SyncTimeOkText, DialogResult.OK));
-                DateTime sent = DateTime.ParseExact(Regex.Match(badge.Log, "time set: (.*)\n").Groups[1].Value, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+                DateTime sent = DateTime.ParseExact(Regex.Match(badge.WaitForLog("time set: "), "time set: (.*)\n").Groups[1].Value, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 Assert.InRange((DateTime.Now - sent).TotalSeconds, 0, 30);
             }
         }
@@ -170,7 +170,7 @@ namespace dBadge2_Upgrade_Utility.Tests
                 app.Form.BeginInvoke((Action)disable.PerformClick);
                 Assert.Equal(SRGeneral.BluetoothUpdateOkCaption, app.Answer(SRGeneral.BluetoothUpdateOkText, DialogResult.OK));
                 Assert.Equal("Bluetooth Disabled", App.WaitFor(() => SearchTests.Rows(app).SingleOrDefault(r => !r.BluetoothMode)).Column5);
-                Assert.Contains("bluetooth: off", badge.Log);
+                badge.WaitForLog("bluetooth: off");
             }
         }
     }
