@@ -21,6 +21,7 @@ namespace dBadge2_Upgrade_Utility
         private bool silentExit;
         private bool restart;
         private bool performEraseProgramCycle;
+        private string erasedSerialNumber;
         private static MainForm instance;
         private ProgrammerWorker programmerWorker = new ProgrammerWorker();
         private List<InfoListViewItem> infoList = new List<InfoListViewItem>();
@@ -576,7 +577,7 @@ namespace dBadge2_Upgrade_Utility
         private void searchButton_Click(object sender, EventArgs e)
         {
             // Backup current list...
-            this.infoListBackup = this.infoList;
+            this.infoListBackup = new List<InfoListViewItem>(this.infoList);
 
             // Clear found port information...
             this.infoList.Clear();
@@ -634,6 +635,7 @@ namespace dBadge2_Upgrade_Utility
             // Provide COM port details...
             param.PortName = portItem.PortName;
             param.DeviceType = portItem.DeviceType;
+            this.erasedSerialNumber = portItem.SerialNumber;
 
             // Start-it up!...
             this.programmerWorker.RunWorkerAsync(param);
@@ -754,16 +756,19 @@ namespace dBadge2_Upgrade_Utility
             // First time through, the default directory is used...
             String defPath = IniFile.ReadString("mainForm", "binaryPath", DefaultBinaryPath);
             ofd.InitialDirectory = (defPath);
-            // When a file was saved before, the stored value is a full file path. It is passed as
-            // InitialDirectory, and only its file name part is put in the name box.
+            // When a file was saved before, the stored value is a full file path: its folder is
+            // the initial directory, and its file name part is put in the name box.
             if (!defPath.Equals(DefaultBinaryPath))
             {
+                ofd.InitialDirectory = Path.GetDirectoryName(defPath);
                 ofd.FileName = Path.GetFileName(defPath);
             }
 
             ofd.Multiselect = false;
             ofd.Title = dBadge2_Upgrade_Utility.ResourceModel.Strings.SRGeneral.BinaryTitle;
             DialogResult res = ofd.ShowDialog();
+            String fileName = ofd.FileName;
+            ofd.Dispose();
             if (res != DialogResult.OK)
             {
                 return;
@@ -771,7 +776,7 @@ namespace dBadge2_Upgrade_Utility
 
             // Only the chosen path is stored; programming reads it from the INI file, and nothing
             // else keeps it.
-            IniFile.WriteString("mainForm", "binaryPath", ofd.FileName);
+            IniFile.WriteString("mainForm", "binaryPath", fileName);
         }
 
         private void binaryDownloadButton_Click(object sender, EventArgs e)
@@ -794,7 +799,9 @@ namespace dBadge2_Upgrade_Utility
             bluetoothForm.SerialNumber = portItem.SerialNumber;
             bluetoothForm.CurrentMode = portItem.BluetoothMode;
             // Nothing goes to the badge unless the dialog returns OK.
-            if (bluetoothForm.ShowDialog() != DialogResult.OK)
+            DialogResult result = bluetoothForm.ShowDialog();
+            bluetoothForm.Dispose();
+            if (result != DialogResult.OK)
             {
                 return;
             }
@@ -825,9 +832,8 @@ namespace dBadge2_Upgrade_Utility
             // Provide COM port details...
             param.PortName = portItem.PortName;
             param.DeviceType = portItem.DeviceType;
-            // The mode is copied from the list row after the dialog closes, so the worker gets
-            // portItem.BluetoothMode as the row holds it.
-            param.BluetoothMode = portItem.BluetoothMode;
+            // The mode the user chose in the dialog...
+            param.BluetoothMode = bluetoothForm.CurrentMode;
 
             // Start-it up!...
             this.programmerWorker.RunWorkerAsync(param);
@@ -840,6 +846,7 @@ namespace dBadge2_Upgrade_Utility
 
             // Show it...
             f.ShowDialog();
+            f.Dispose();
         }
 
         private void exitButton_Click(object sender, EventArgs e)
@@ -939,8 +946,7 @@ namespace dBadge2_Upgrade_Utility
                 case ProgrammerWorker.EOperatingModeType.EOM_SEARCH:
                     // Update the list...
                     this.treeListView.SetObjects(infoList);
-                    // Selecting the first row makes the button states follow that badge and gives
-                    // the erase-program cycle its target.
+                    // Selecting the first row makes the button states follow that badge.
                     if (this.treeListView.Items.Count > 0)
                     {
                         this.treeListView.SelectedItem = (BrightIdeasSoftware.OLVListItem)this.treeListView.Items[0];
@@ -962,13 +968,18 @@ namespace dBadge2_Upgrade_Utility
                     // Special case...
                     if (this.performEraseProgramCycle)
                     {
-                        // Program after erase...
-                        if (this.treeListView.Items.Count > 0)
+                        // Program after erase, the erased badge only, unless the search was cancelled...
+                        for (int i = 0; (i < this.treeListView.Items.Count) && !completed.cancelled; i++)
                         {
-                            // programButton_Click reads the current selection, which was set to
-                            // row zero just above, so the badge that gets programmed is whichever
-                            // one the search listed first.
-                            programButton_Click(null, null);
+                            BrightIdeasSoftware.OLVListItem olvItem = (BrightIdeasSoftware.OLVListItem)this.treeListView.Items[i];
+                            PortInfoListViewItem erasedItem = olvItem.RowObject as PortInfoListViewItem;
+                            if ((erasedItem != null) && (erasedItem.SerialNumber == this.erasedSerialNumber))
+                            {
+                                // programButton_Click reads the current selection...
+                                this.treeListView.SelectedItem = olvItem;
+                                programButton_Click(null, null);
+                                break;
+                            }
                         }
                         this.performEraseProgramCycle = false;
                     }

@@ -103,6 +103,22 @@ namespace dBadge2_Upgrade_Utility.Tests
         }
 
         [Fact]
+        public void EraseProgramProgramsTheErasedBadgeAlone()
+        {
+            using (Badge first = new Badge("/dev/ttyACM0", "A1001 2.10 3.9 1"))
+            using (Badge second = new Badge("/dev/ttyACM1", "A1002 2.10 3.9 1"))
+            using (App app = new App())
+            {
+                // The second listed badge, so that the search after the erase lists the other first.
+                SearchTests.Search(app);
+                string port = app.Ui(() => ((PortInfoListViewItem)(app.List.SelectedItem = (BrightIdeasSoftware.OLVListItem)app.List.Items[1]).RowObject).PortName);
+                app.Click(app.ToolStrip.eraseProgramButton);
+                AssertProgrammedAndRestarted(app, port == "/dev/ttyACM0" ? first : second);
+                Assert.DoesNotContain("ERASE", (port == "/dev/ttyACM0" ? second : first).Log);
+            }
+        }
+
+        [Fact]
         public void ProgramWithoutAFirmwareFileSaysSoAndFails()
         {
             File.WriteAllText(App.IniPath, "[mainForm]\nbinaryPath=" + Firmware + ".missing\n");

@@ -26,6 +26,7 @@ namespace dBadge2_Upgrade_Utility.BluetoothModel
             this.label.Location = new Point(12, 12);
             this.label.Size = new Size(276, 45);
             this.switchButton.DialogResult = DialogResult.OK;
+            this.switchButton.Click += (sender, e) => CurrentMode = !CurrentMode;
             this.switchButton.Location = new Point(132, 65);
             this.switchButton.Size = new Size(75, 23);
             Button cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(213, 65), Size = new Size(75, 23) };
@@ -38,7 +39,7 @@ namespace dBadge2_Upgrade_Utility.BluetoothModel
         public string SerialNumber { get; set; }
 
         /// <summary>
-        /// True while pairing is enabled.
+        /// True while pairing is enabled; once the dialog returns OK, the mode the user chose.
         /// </summary>
         public bool CurrentMode { get; set; }
 

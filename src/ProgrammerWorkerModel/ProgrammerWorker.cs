@@ -105,7 +105,7 @@ namespace dBadge2_Upgrade_Utility.ProgrammerWorkerModel
                     passed = OnBadge(param, badge => badge.SetTime(DateTime.Now));
                     break;
                 case EOperatingModeType.EOM_UPDATE_BLUETOOTH:
-                    passed = OnBadge(param, badge => badge.SetBluetooth(!param.BluetoothMode));
+                    passed = OnBadge(param, badge => badge.SetBluetooth(param.BluetoothMode));
                     break;
             }
             completed.result = passed ? CompletedParameter.EResult.ER_PASSED : CompletedParameter.EResult.ER_FAILED;
