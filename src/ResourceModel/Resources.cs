@@ -143,12 +143,13 @@ namespace dBadge2_Upgrade_Utility.ResourceModel
 			Cursor cursor = null;
 			try
 			{
-				Stream stream = Instance.GetManifestResourceStream(SafeProductName + "." + path);
-
-				if (stream != null)
+				using (Stream stream = Instance.GetManifestResourceStream(SafeProductName + "." + path))
 				{
-					// The cursor is built from the stream's data.
-					cursor = new Cursor(stream);
+					if (stream != null)
+					{
+						// The cursor is built from the stream's data.
+						cursor = new Cursor(stream);
+					}
 				}
 			}
 			catch (Exception)
@@ -170,11 +171,12 @@ namespace dBadge2_Upgrade_Utility.ResourceModel
 			Icon icon = null;
 			try
 			{
-				Stream stream = Instance.GetManifestResourceStream(SafeProductName + "." + path);
-
-				if (stream != null)
+				using (Stream stream = Instance.GetManifestResourceStream(SafeProductName + "." + path))
 				{
-					icon = new Icon(stream);
+					if (stream != null)
+					{
+						icon = new Icon(stream);
+					}
 				}
 			}
 			catch (Exception)
