@@ -232,7 +232,7 @@ namespace dBadge2_Upgrade_Utility
 
         #endregion
 
-        #region ToolStax
+        #region ToolStrip
 
         private void PrepareGui()
         {
@@ -572,7 +572,7 @@ namespace dBadge2_Upgrade_Utility
 
         #endregion
 
-        #region ToolStax Events
+        #region ToolStrip Events
 
         private void searchButton_Click(object sender, EventArgs e)
         {
