@@ -143,12 +143,11 @@ namespace dBadge2_Upgrade_Utility
         private void PerformRestart()
         {
             // The executing assembly's file path is handed to Process.Start as the file to run.
-            String programName = Assembly.GetExecutingAssembly().Location;
             ProcessStartInfo psi = new ProcessStartInfo();
-            psi.FileName = (programName);
-            // Gives "/scan", which MainForm_Load checks with CommandLine.ParameterExists, so the
+            psi.FileName = Assembly.GetExecutingAssembly().Location;
+            // "/scan" is checked by MainForm_Load with CommandLine.ParameterExists, so the
             // new copy starts searching for badges right away.
-            psi.Arguments = '/' + "scan";
+            psi.Arguments = "/scan";
             // The using statement only disposes the returned Process handle; the new copy keeps
             // running after this one exits.
             using (Process.Start(psi)) { }
@@ -755,7 +754,7 @@ namespace dBadge2_Upgrade_Utility
 
             // First time through, the default directory is used...
             String defPath = IniFile.ReadString("mainForm", "binaryPath", DefaultBinaryPath);
-            ofd.InitialDirectory = (defPath);
+            ofd.InitialDirectory = defPath;
             // When a file was saved before, the stored value is a full file path: its folder is
             // the initial directory, and its file name part is put in the name box.
             if (!defPath.Equals(DefaultBinaryPath))
